@@ -8,7 +8,7 @@ using Solnolor.Net.HID;
 
 namespace Solnolor.Net.Protocol
 {
-    class SolnolorProtocol
+    public class SolnolorProtocol
     {
         static CommunicationLayer commLayer = new CommunicationLayer();
         static HIDDeviceManager KeyManager = new HIDDeviceManager();
@@ -87,7 +87,7 @@ namespace Solnolor.Net.Protocol
          *	buffer4:       4 bytes buffer pointer to return HID
          *	return:        0,no error;else, fail.
          */
-        internal long SolnoLor_GetHID(
+        public long SolnoLor_GetHID(
             long handle,
             byte[] buffer4
         )
@@ -132,7 +132,7 @@ namespace Solnolor.Net.Protocol
          *  pdognum:       pointer to return number of detect devides
          *	return:        0,no error; else,fail.
          */
-        internal long SolnoLor_Find(
+        public long SolnoLor_Find(
             out long[] pHandle,
             out long[] pHID,
             ref long dognum
@@ -179,7 +179,7 @@ namespace Solnolor.Net.Protocol
          * On exit:
          *	return:		 0,no error; else,fail.
          */
-        internal long SolnoLor_Write_SoftID(
+        public long SolnoLor_Write_SoftID(
             long pHandle,
             long pSoftID
         )
@@ -325,7 +325,7 @@ namespace Solnolor.Net.Protocol
          * On exit:
          *	return:		0,no error; else,fail.
          */
-        internal long SolnoLor_User_Logon(
+        public long SolnoLor_User_Logon(
             long pHandle,
             ushort pPassword1,
             ushort pPassword2
@@ -378,7 +378,7 @@ namespace Solnolor.Net.Protocol
          * On exit:
          *	return:		0,no error; else,fail.
         */
-        internal long SolnoLor_Vender_Logon(
+        public long SolnoLor_Vender_Logon(
             long pHandle,
             ushort pPassword1,
             ushort pPassword2,
@@ -434,7 +434,7 @@ namespace Solnolor.Net.Protocol
          * On exit:
          *	return:      0,没发生错误;其他,操作出错.
          */
-        internal long SolnoLor_Lock(
+        public long SolnoLor_Lock(
             long pHandle
         )
         {
@@ -469,7 +469,7 @@ namespace Solnolor.Net.Protocol
          * On exit:
          *	return:       0,没发生错误;其他,操作出错.
          */
-        internal long SolnoLor_UnLock(
+        public long SolnoLor_UnLock(
             long pHandle
         )
         {
@@ -503,7 +503,7 @@ namespace Solnolor.Net.Protocol
         *  SoftID: Read User ID
         *  return: 0,no error; else, fail.
         */
-        internal long SolnoLor_Read_SoftID(
+        public long SolnoLor_Read_SoftID(
             long pHandle,
             ref long pSoftID
         )
@@ -555,7 +555,7 @@ namespace Solnolor.Net.Protocol
          *	pBuffer:       pointer to return the read data
          *	return:        0,no error; else, fail.
          */
-        internal long SolnoLor_Read_Memory(
+        public long SolnoLor_Read_Memory(
             long pHandle,
             long pStartAddress,
             long pBufferLength,
@@ -671,7 +671,7 @@ namespace Solnolor.Net.Protocol
          * On exit:
          *	return:        0,no error; else, fail.
          */
-        internal long SolnoLor_Write_Memory(
+        public long SolnoLor_Write_Memory(
             long pHandle,
             long pStartAddress,
             long pBufferLength,
@@ -792,7 +792,7 @@ namespace Solnolor.Net.Protocol
         * On exit:
         *	return: 0,no error; else, fail.
         */
-        internal long SolnoLor_Random(
+        public long SolnoLor_Random(
             long pHandle,
             ref ushort pReturn1,
             ref ushort pReturn2,
@@ -853,7 +853,7 @@ namespace Solnolor.Net.Protocol
         * On exit:
         *	return: 0,no error; else, fail.
         */
-        internal long SolnoLor_Seed(
+        public long SolnoLor_Seed(
             long pHandle,
             long pSeed,
             ref ushort pReturn1,
@@ -932,7 +932,7 @@ namespace Solnolor.Net.Protocol
         * On exit:
         *	return: 0,no error; else, fail.
         */
-        internal long SolnoLor_Logoff(ref long pHandle)
+        public long SolnoLor_Logoff(ref long pHandle)
         {
             if (1 == KeyDefinition.FLAG_LOCK)
             {
@@ -956,7 +956,7 @@ namespace Solnolor.Net.Protocol
          * On exit:
          *	return: 0,no error; else, fail.
          */
-        internal long SolnoLor_Set_Module(
+        public long SolnoLor_Set_Module(
             long pHandle,
             ushort pModule,
             ushort pValue,
@@ -1014,7 +1014,7 @@ namespace Solnolor.Net.Protocol
          * On exit:
          *	return: 0,no error; else, fail.
          */
-        internal long SolnoLor_Get_Module(
+        public long SolnoLor_Get_Module(
             long pHandle,
             ushort pModule,
             ref ushort pValue
@@ -1072,7 +1072,7 @@ namespace Solnolor.Net.Protocol
         * On exit:
         *	return: 0,no error; else, fail.
         */
-        internal long SolnoLor_Check_Module(
+        public long SolnoLor_Check_Module(
             long pHandle,
             ushort pModule,
             ref ushort pValue,
@@ -1125,7 +1125,7 @@ namespace Solnolor.Net.Protocol
          * On exit:
          *	return: 0,no error; else, fail.
          */
-        internal long SolnoLor_Module_Decrase(
+        public long SolnoLor_Module_Decrase(
             long pHandle,
             ushort pModule
         )
@@ -1794,7 +1794,7 @@ namespace Solnolor.Net.Protocol
          * On exit:
          *	return: 0,no error; else, fail.
          */
-        internal long SolnoLor_Write_Arithmetic(
+        public long SolnoLor_Write_Arithmetic(
             long pHandle,
             ushort pStartAddress,
             char[] pBuffer
@@ -1839,7 +1839,7 @@ namespace Solnolor.Net.Protocol
          * On exit:
          *	return: 0,no error; else, fail.
          */
-        internal long SolnoLor_Calculate1(
+        public long SolnoLor_Calculate1(
             long pHandle,
             long pStartAddress,
             long pModule,
@@ -1919,7 +1919,7 @@ namespace Solnolor.Net.Protocol
          * On exit:
          *	return: 0,no error; else, fail.
          */
-        internal long SolnoLor_Calculate2(
+        public long SolnoLor_Calculate2(
             long pHandle,
             long pStartAddress,
             long pSeed,
@@ -2017,7 +2017,7 @@ namespace Solnolor.Net.Protocol
          * On exit:
          *	return: 0,no error; else, fail.
          */
-        internal long SolnoLor_Calculate3(
+        public long SolnoLor_Calculate3(
             long pHandle,
             long pStartAddress,
             long pModule,
@@ -2104,7 +2104,7 @@ namespace Solnolor.Net.Protocol
          * On exit:
          *	return: 0,no error; else, fail.
          */
-        internal long SolnoLor_Generate_New_Password(
+        public long SolnoLor_Generate_New_Password(
             long pHandle,
             long pSeed1,
             ref ushort pPassword1,
@@ -2226,7 +2226,7 @@ namespace Solnolor.Net.Protocol
         * On exit:
         *	return: 0,没发生错误;其他,操作出错.
         */
-        internal long SolnoLor_Generate_Key(
+        public long SolnoLor_Generate_Key(
             long pHandle,
             long pKeyNumber
         )
@@ -2298,7 +2298,7 @@ namespace Solnolor.Net.Protocol
          * On exit:
          *	return: 0,no error; else, fail.
          */
-        internal long SolnoLor_Generate_Key_Via_Seed(
+        public long SolnoLor_Generate_Key_Via_Seed(
             long handle,
             long pKeyNumber,
             long pSeed1,
@@ -2427,7 +2427,7 @@ namespace Solnolor.Net.Protocol
          * On exit:
          *	return: 0,no error; else, fail.
          */
-        internal long SolnoLor_Encrypt(
+        public long SolnoLor_Encrypt(
             long pHandle,
             long pBufferLength,
             long pKeyNumber,
@@ -2497,7 +2497,7 @@ namespace Solnolor.Net.Protocol
         * On exit:
         *	return: 0,no error; else, fail.
         */
-        internal long SolnoLor_Decrypt(
+        public long SolnoLor_Decrypt(
             long pHandle,
             long pBufferLength,
             long pKeyNumber,
@@ -2566,7 +2566,7 @@ namespace Solnolor.Net.Protocol
          * On exit:
          *	return: 0,no error; else, fail.
          */
-        internal long SolnoLor_MD5(
+        public long SolnoLor_MD5(
             long pHandle,
             long pBufferLength,
             char[] pBuffer
@@ -2623,7 +2623,7 @@ namespace Solnolor.Net.Protocol
         * On exit:
         *	return: 0,no error; else, fail.
         */
-        internal long SolnoLor_Write_UpdateTag(
+        public long SolnoLor_Write_UpdateTag(
             long pHandle,
             long pUpdateTag
         )
@@ -2670,7 +2670,7 @@ namespace Solnolor.Net.Protocol
          *	pUpdateTag: pointer to return updata tag value
          *	return: 0,no error; else, fail.
          */
-        internal long SolnoLor_Read_UpdateTag(
+        public long SolnoLor_Read_UpdateTag(
             long pHandle,
             ref long pUpdateTag
         )
@@ -2801,7 +2801,7 @@ namespace Solnolor.Net.Protocol
          * On exit:
          *	return: 0,没发生错误;其他,操作出错.
          */
-        internal long SolnoLor_Set_Time(
+        public long SolnoLor_Set_Time(
             long pHandle,
             long pYear,
             long pMonth,
@@ -2882,7 +2882,7 @@ namespace Solnolor.Net.Protocol
          * On exit:
          *	return: 0,没发生错误;其他,操作出错.
          */
-        internal long SolnoLor_Set_Time_Now(
+        public long SolnoLor_Set_Time_Now(
             long pHandle
         )
         {
@@ -2940,7 +2940,7 @@ namespace Solnolor.Net.Protocol
          * On exit:
          *	return:       0,没发生错误;其他,操作出错.
          */
-        internal long SolnoLor_Get_Time(
+        public long SolnoLor_Get_Time(
             long pHandle,
             ref long pYear,
             ref long pMonth,
@@ -2990,7 +2990,7 @@ namespace Solnolor.Net.Protocol
          * On exit:
          *	return:       0,没发生错误;其他,操作出错.
          */
-        internal long SolnoLor_Erase_Time_Module(
+        public long SolnoLor_Erase_Time_Module(
             long pHandle,
             long pModule
         )
@@ -3361,7 +3361,7 @@ namespace Solnolor.Net.Protocol
          * On exit:
          *	return:         0,没发生错误;其他,操作出错.
          */
-        internal long SolnoLor_Set_Time_Module_Start_Time(
+        public long SolnoLor_Set_Time_Module_Start_Time(
             long pHandle,
             long pModule,
             ushort pYear,
@@ -3439,7 +3439,7 @@ namespace Solnolor.Net.Protocol
          * On exit:
          *	return:         0,没发生错误;其他,操作出错.
          */
-        internal long SolnoLor_Set_Time_Module_Start_Time_Now(
+        public long SolnoLor_Set_Time_Module_Start_Time_Now(
             long pHandle,
             long pModule
         )
@@ -3506,7 +3506,7 @@ namespace Solnolor.Net.Protocol
          * On exit:
          *	return:         0,没发生错误;其他,操作出错.
          */
-        internal long SolnoLor_Set_Time_Module_Start_Time_Now_PC(
+        public long SolnoLor_Set_Time_Module_Start_Time_Now_PC(
             long pHandle,
             long pModule
         )
@@ -3581,7 +3581,7 @@ namespace Solnolor.Net.Protocol
          * On exit:
          *	return:         0,没发生错误;其他,操作出错.
          */
-        internal long SolnoLor_Set_Time_Module_End_Time(
+        public long SolnoLor_Set_Time_Module_End_Time(
             long pHandle,
             long pModule,
             ushort pYear,
@@ -3633,7 +3633,7 @@ namespace Solnolor.Net.Protocol
          * On exit:
          *	return:         0,没发生错误;其他,操作出错.
          */
-        internal long SolnoLor_Set_Time_Module_Duration(
+        public long SolnoLor_Set_Time_Module_Duration(
             long pHandle,
             long pModule,
             long pDays,
@@ -3682,7 +3682,7 @@ namespace Solnolor.Net.Protocol
          * On exit:
          *	return:         0,没发生错误;其他,操作出错.
          */
-        internal long SolnoLor_Check_Time_Module(
+        public long SolnoLor_Check_Time_Module(
             long pHandle,
             long pModule,
             ref long pRemainDays,
@@ -3736,7 +3736,7 @@ namespace Solnolor.Net.Protocol
          * On exit:
          *	return:         0,没发生错误;其他,操作出错.
          */
-        internal long SolnoLor_Check_Time_Module_Now(
+        public long SolnoLor_Check_Time_Module_Now(
             long pHandle,
             long pModule,
             ref long pRemainDays,
@@ -3784,7 +3784,7 @@ namespace Solnolor.Net.Protocol
          * On exit:
          *	return:         0,没发生错误;其他,操作出错.
          */
-        internal long SolnoLor_Check_Time_Module_Now_PC(
+        public long SolnoLor_Check_Time_Module_Now_PC(
             long pHandle,
             long pModule,
             ref long pRemainDays,
@@ -3832,7 +3832,7 @@ namespace Solnolor.Net.Protocol
          * On exit:
          *	return:         0,没发生错误;其他,操作出错.
          */
-        internal long SolnoLor_Get_Module_Start_Time(
+        public long SolnoLor_Get_Module_Start_Time(
             long pHandle,
             long pModule,
             ref ushort pYear,
@@ -3886,7 +3886,7 @@ namespace Solnolor.Net.Protocol
          * On exit:
          *	return:         0,没发生错误;其他,操作出错.
          */
-        internal long SolnoLor_Get_Module_End_Time(
+        public long SolnoLor_Get_Module_End_Time(
             long pHandle,
             long pModule,
             ref ushort pYear,
@@ -3965,7 +3965,7 @@ namespace Solnolor.Net.Protocol
          *	lp1:            为返回的版本地址
          *	return:
          */
-        internal long SolnoLor_Get_Version(
+        public long SolnoLor_Get_Version(
             long pHandle,
             ref long lp1
         )
@@ -3983,7 +3983,7 @@ namespace Solnolor.Net.Protocol
          *	type:          加密锁的结果:培养加密锁还是时间加密锁.
          *	return:
          */
-        internal long SolnoLor_Get_Type(
+        public long SolnoLor_Get_Type(
             long pHandle,
             ref long type
         )
