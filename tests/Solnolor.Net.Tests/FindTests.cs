@@ -1,6 +1,6 @@
-using HidSharp;
 using Solnolor.Net.HID;
 using Solnolor.Net.Protocol;
+using Solnolor.Net.Stubs;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -9,27 +9,13 @@ namespace Solnolor.Net.Tests
 {
     public class FindTests
     {
-        // an empty device list: no dongle plugged in
-        class EmptyDeviceList : DeviceList
-        {
-            public override System.Collections.Generic.IEnumerable<Device> GetAllDevices()
-            {
-                return new Device[0];
-            }
-
-            public override bool AreDriversBeingInstalled
-            {
-                get { return false; }
-            }
-        }
-
         [Fact]
         public void FindWithNoDonglePluggedIn()
         {
             long[] handles;
             long[] hids;
             long count = 0;
-            HIDDeviceManager.Devices = new EmptyDeviceList();
+            HIDDeviceManager.Devices = new StandInDeviceList();
 
             Assert.Equal(0xC8, new SolnolorProtocol().SolnoLor_Find(out handles, out hids, ref count));
             Assert.Equal(0, count);
