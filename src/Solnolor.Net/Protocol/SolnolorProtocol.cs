@@ -1149,7 +1149,7 @@ namespace Solnolor.Net.Protocol
 
             // 初始化命令
             dataBuf[0] = (byte)pModule;
-            dataBuf[0] = 1;
+            dataBuf[1] = 1;
 
             // HID通讯
             status = commLayer.Protocol_SecExchange(
@@ -3132,16 +3132,16 @@ namespace Solnolor.Net.Protocol
 
             //日
             Tmp = ((long)buf_s[3] + hours + (day * 24)) / 24 + (long)buf_s[2];
-            Cur = (byte)(Tmp % 30);
+            Cur = (byte)((Tmp - 1) % 30 + 1);
             buf_e[2] = Cur;
 
             //月
-            Tmp = Tmp / 30 + (long)buf_s[1];
-            Cur = (byte)(Tmp % 12);
+            Tmp = (Tmp - 1) / 30 + (long)buf_s[1];
+            Cur = (byte)((Tmp - 1) % 12 + 1);
             buf_e[1] = Cur;
 
             //年
-            Tmp = Tmp / 12;
+            Tmp = (Tmp - 1) / 12;
             buf_e[0] = (byte)(buf_s[0] + Tmp);
         }
 
