@@ -139,15 +139,42 @@ namespace Solnolor.Net.Tests
             Assert.Equal(1, days);
             Assert.Equal(6, hours);
 
-            // 10 days from 20 November: day 30; 25 days from 20 December: 15 January
+            // 10 days from 20 November: day 30; 15 days 20 hours from 20 December, 9:00: 5 January, 5:00
             Assert.Equal(0, Protocol.SolnoLor_Set_Time_Module_Start_Time(A, 5, 26, 11, 20, 0));
             Assert.Equal(0, Protocol.SolnoLor_Set_Time_Module_Duration(A, 5, 10, 0));
             Assert.Equal(0, Protocol.SolnoLor_Get_Module_End_Time(A, 5, ref year, ref month, ref day, ref hour));
             Assert.Equal(new[] { 26, 11, 30, 0 }, new int[] { year, month, day, hour });
-            Assert.Equal(0, Protocol.SolnoLor_Set_Time_Module_Start_Time(A, 6, 26, 12, 20, 0));
-            Assert.Equal(0, Protocol.SolnoLor_Set_Time_Module_Duration(A, 6, 25, 0));
+            Assert.Equal(0, Protocol.SolnoLor_Set_Time_Module_Start_Time(A, 6, 26, 12, 20, 9));
+            Assert.Equal(0, Protocol.SolnoLor_Set_Time_Module_Duration(A, 6, 15, 20));
             Assert.Equal(0, Protocol.SolnoLor_Get_Module_End_Time(A, 6, ref year, ref month, ref day, ref hour));
-            Assert.Equal(new[] { 27, 1, 15, 0 }, new int[] { year, month, day, hour });
+            Assert.Equal(new[] { 27, 1, 5, 5 }, new int[] { year, month, day, hour });
+
+            // 30 days from 30 January 2027, 8:00 end on 1 March
+            Assert.Equal(0, Protocol.SolnoLor_Set_Time_Module_Start_Time(A, 7, 27, 1, 30, 8));
+            Assert.Equal(0, Protocol.SolnoLor_Set_Time_Module_Duration(A, 7, 30, 0));
+            Assert.Equal(0, Protocol.SolnoLor_Get_Module_End_Time(A, 7, ref year, ref month, ref day, ref hour));
+            Assert.Equal(new[] { 27, 3, 1, 8 }, new int[] { year, month, day, hour });
+            hours = 27;
+            Assert.Equal(0, Protocol.SolnoLor_Check_Time_Module(A, 7, ref days, ref hours, 2, 10, 8));
+            Assert.Equal(19, days);
+            Assert.Equal(0, hours);
+
+            // a duration with no start ends before any time
+            Assert.Equal(0, Protocol.SolnoLor_Set_Time_Module_Duration(A, 8, 30, 0));
+            hours = 27;
+            Assert.Equal(0xEB, Protocol.SolnoLor_Check_Time_Module(A, 8, ref days, ref hours, 2, 10, 8));
+        }
+
+        [Fact]
+        public void DurationSetBeforeTheStartIsKept()
+        {
+            long days = 0;
+            ushort hours = 0;
+
+            Assert.Equal(0, Protocol.SolnoLor_Set_Time_Module_Duration(A, 1, 30, 0));
+            Assert.Equal(0, Protocol.SolnoLor_Set_Time_Module_Start_Time_Now_PC(A, 1));
+            Assert.Equal(0, Protocol.SolnoLor_Check_Time_Module_Now_PC(A, 1, ref days, ref hours));
+            Assert.Contains(days * 24 + hours, new long[] { 720, 719 });
         }
 
         [Fact]

@@ -3059,7 +3059,6 @@ namespace Solnolor.Net.Protocol
                     _8buffer25[1] = (byte)(nt.Month);
                     _8buffer25[2] = (byte)(nt.Day);
                     _8buffer25[3] = (byte)(nt.Hour);
-                    _8buffer25[4] = (byte)(nt.Hour);
                     break;
 
                 case 1:
@@ -3132,17 +3131,18 @@ namespace Solnolor.Net.Protocol
 
             //日
             Tmp = ((long)buf_s[3] + hours + (day * 24)) / 24 + (long)buf_s[2];
-            Cur = (byte)((Tmp - 1) % 30 + 1);
-            buf_e[2] = Cur;
+            buf_e[1] = buf_s[1];
+            buf_e[0] = buf_s[0];
 
-            //月
-            Tmp = (Tmp - 1) / 30 + (long)buf_s[1];
-            Cur = (byte)((Tmp - 1) % 12 + 1);
-            buf_e[1] = Cur;
-
-            //年
-            Tmp = (Tmp - 1) / 12;
-            buf_e[0] = (byte)(buf_s[0] + Tmp);
+            // carry the days into month and year by each month's real length; none without a start (month 0)
+            while (buf_e[1] >= 1 && buf_e[1] <= 12
+                && Tmp > DateTime.DaysInMonth(2000 + buf_e[0], buf_e[1]))
+            {
+                Tmp -= DateTime.DaysInMonth(2000 + buf_e[0], buf_e[1]);
+                buf_e[1] = (byte)(buf_e[1] % 12 + 1);
+                buf_e[0] += (byte)(buf_e[1] == 1 ? 1 : 0);
+            }
+            buf_e[2] = (byte)Tmp;
         }
 
         /*
