@@ -188,6 +188,18 @@ namespace Solnolor.Net.Tests
                 digest[i] = (byte)buffer[i];
             }
             Assert.Equal("C3-FC-D3-D7-61-92-E4-00-7D-FB-49-6C-CA-67-E1-3B", BitConverter.ToString(digest));
+
+            // only the given length is hashed
+            buffer = "abc-and-what-follows".ToCharArray();
+            Assert.Equal(0, Protocol.SolnoLor_MD5(A, 3, buffer));
+            for (int i = 0; i < 16; i++)
+            {
+                digest[i] = (byte)buffer[i];
+            }
+            Assert.Equal("90-01-50-98-3C-D2-4F-B0-D6-96-3F-7D-28-E1-7F-72", BitConverter.ToString(digest));
+
+            // no room for the digest
+            Assert.Equal(0xCC, Protocol.SolnoLor_MD5(A, 3, "abc".ToCharArray()));
         }
 
         [Fact]
@@ -229,6 +241,10 @@ namespace Solnolor.Net.Tests
             Assert.Equal(0, Protocol.SolnoLor_Set_Time(A, 25, 2, 28, 23, 30, 1));
             Assert.Equal(0, Protocol.SolnoLor_Get_Time(A, ref year, ref month, ref day, ref hour, ref minute, ref second));
             Assert.Equal(new long[] { 25, 2, 28, 23, 30 }, new long[] { year, month, day, hour, minute });
+
+            Assert.Equal(0, Protocol.SolnoLor_Set_Time(A, 26, 1, 1, 0, 0, 0));
+            Assert.Equal(0, Protocol.SolnoLor_Get_Time(A, ref year, ref month, ref day, ref hour, ref minute, ref second));
+            Assert.Equal(new long[] { 26, 1, 1, 0, 0 }, new long[] { year, month, day, hour, minute });
 
             Assert.Equal(0, Protocol.SolnoLor_Set_Time_Now(A));
             Assert.Equal(0, Protocol.SolnoLor_Get_Time(A, ref year, ref month, ref day, ref hour, ref minute, ref second));

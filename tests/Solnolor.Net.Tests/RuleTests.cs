@@ -178,10 +178,10 @@ namespace Solnolor.Net.Tests
         }
 
         [Fact]
-        public void ClockFieldZero()
+        public void ClockFieldOutOfRange()
         {
             Assert.Equal(0xFFFF, Protocol.SolnoLor_Set_Time(A, 0, 1, 1, 1, 1, 1));
-            Assert.Equal(0xFFFF, Protocol.SolnoLor_Set_Time(A, 26, 1, 1, 1, 0, 1));
+            Assert.Equal(0xFFFF, Protocol.SolnoLor_Set_Time(A, 26, 1, 1, 1, 60, 1));
         }
 
         [Fact]

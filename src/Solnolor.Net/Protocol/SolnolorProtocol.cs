@@ -161,6 +161,7 @@ namespace Solnolor.Net.Protocol
             // 循环获取 HID
             for (HidIndex = 0; HidIndex < dognum; HidIndex++)
             {
+                Array.Clear(buffer4, 0, 4);// a dongle that doesn't answer gets HID 0
                 status = SolnoLor_GetHID(pHandle[HidIndex], buffer4);
                 pHID[HidIndex] = buffer4[3];
                 pHID[HidIndex] = pHID[HidIndex] << 8; pHID[HidIndex] += buffer4[2];
@@ -1091,7 +1092,7 @@ namespace Solnolor.Net.Protocol
             {
                 return 0xEC;// KEY_ERR_LOCK
             }
-            if (pModule > 64)
+            if (pModule > 63)
             {
                 return 0xCC;// KEY_ERR_INVALIDINPUT
             }
@@ -1210,7 +1211,7 @@ namespace Solnolor.Net.Protocol
 
                 if (!TFFlag)
                 {
-                    count = jj + 1;
+                    return 0xD9;// 计算规则错误
                 }
                 else
                 {
@@ -2584,6 +2585,10 @@ namespace Solnolor.Net.Protocol
             {
                 return 0xEC;// KEY_ERR_LOCK
             }
+            if (pBufferLength < 0 || pBufferLength > pBuffer.Length || pBuffer.Length < 16)
+            {
+                return 0xCC;// KEY_ERR_INVALIDINPUT
+            }
 
             // MD5转换
             System.Security.Cryptography.MD5CryptoServiceProvider md5prov =
@@ -2591,7 +2596,7 @@ namespace Solnolor.Net.Protocol
 
             // Generate Hash of an input stream (bytes) and convert Hash (bytes) into string
             string Result;
-            Result = BitConverter.ToString(md5prov.ComputeHash(Encoding.ASCII.GetBytes(pBuffer)));
+            Result = BitConverter.ToString(md5prov.ComputeHash(Encoding.ASCII.GetBytes(pBuffer, 0, (int)pBufferLength)));
             md5prov.Clear();
 
             // Replace the hyphen (-) with an empty string
@@ -2835,15 +2840,15 @@ namespace Solnolor.Net.Protocol
             {
                 return 0xFFFF;// KEY_ERR_READWRITE
             }
-            if (pHour == 0)
+            if (pHour > 23)
             {
                 return 0xFFFF;// KEY_ERR_READWRITE
             }
-            if (pMinute == 0)
+            if (pMinute > 59)
             {
                 return 0xFFFF;// KEY_ERR_READWRITE
             }
-            if (pSecond == 0)
+            if (pSecond > 59)
             {
                 return 0xFFFF;// KEY_ERR_READWRITE
             }
