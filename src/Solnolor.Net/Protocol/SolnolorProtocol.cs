@@ -3047,8 +3047,8 @@ namespace Solnolor.Net.Protocol
             byte[] buf4
         )
         {
-            byte[] _8buffer25 = new byte[16];
-            long status = Dongle_ReadData(handle, 0x0F, 16 * index, _8buffer25);
+            byte[] buffer16 = new byte[16];
+            long status = Dongle_ReadData(handle, 0x0F, 16 * index, buffer16);
             if (0 != status)
             {
                 return status;
@@ -3060,34 +3060,34 @@ namespace Solnolor.Net.Protocol
             {
                 case 0:
                     nt = DateTime.Now;
-                    _8buffer25[0] = (byte)(nt.Year - 2000);
-                    _8buffer25[1] = (byte)(nt.Month);
-                    _8buffer25[2] = (byte)(nt.Day);
-                    _8buffer25[3] = (byte)(nt.Hour);
+                    buffer16[0] = (byte)(nt.Year - 2000);
+                    buffer16[1] = (byte)(nt.Month);
+                    buffer16[2] = (byte)(nt.Day);
+                    buffer16[3] = (byte)(nt.Hour);
                     break;
 
                 case 1:
-                    _8buffer25[0] = (byte)(buf4[0]);
-                    _8buffer25[1] = (byte)(buf4[1]);
-                    _8buffer25[2] = (byte)(buf4[2]);
-                    _8buffer25[3] = (byte)(buf4[3]);
+                    buffer16[0] = (byte)(buf4[0]);
+                    buffer16[1] = (byte)(buf4[1]);
+                    buffer16[2] = (byte)(buf4[2]);
+                    buffer16[3] = (byte)(buf4[3]);
                     break;
 
                 case 2:
-                    _8buffer25[4] = 0x00;
-                    _8buffer25[8] = (byte)(buf4[0]);
-                    _8buffer25[9] = (byte)(buf4[1]);
-                    _8buffer25[10] = (byte)(buf4[2]);
-                    _8buffer25[11] = (byte)(buf4[3]);
+                    buffer16[4] = 0x00;
+                    buffer16[8] = (byte)(buf4[0]);
+                    buffer16[9] = (byte)(buf4[1]);
+                    buffer16[10] = (byte)(buf4[2]);
+                    buffer16[11] = (byte)(buf4[3]);
                     break;
 
                 case 3:
-                    _8buffer25[4] = 0xAA;
+                    buffer16[4] = 0xAA;
                     status = days * 24 + hours;
-                    _8buffer25[8] = (byte)(status);
-                    _8buffer25[9] = (byte)(status >> 8);
-                    _8buffer25[10] = (byte)(status >> 16);
-                    _8buffer25[11] = (byte)(status >> 24);
+                    buffer16[8] = (byte)(status);
+                    buffer16[9] = (byte)(status >> 8);
+                    buffer16[10] = (byte)(status >> 16);
+                    buffer16[11] = (byte)(status >> 24);
                     break;
 
                 default:
@@ -3095,16 +3095,16 @@ namespace Solnolor.Net.Protocol
                     {
                         dataBuf = new byte[7];
                         Dongle_Get_Time(handle, dataBuf);
-                        _8buffer25[0] = dataBuf[0];
-                        _8buffer25[1] = dataBuf[1];
-                        _8buffer25[2] = dataBuf[2];
-                        _8buffer25[3] = dataBuf[4];
+                        buffer16[0] = dataBuf[0];
+                        buffer16[1] = dataBuf[1];
+                        buffer16[2] = dataBuf[2];
+                        buffer16[3] = dataBuf[4];
                     }
                     break;
             }
 
             // 数据区写入数据
-            status = Dongle_WriteData(handle, 0x0F, 16 * index, _8buffer25);
+            status = Dongle_WriteData(handle, 0x0F, 16 * index, buffer16);
             return status;
         }
 
@@ -3231,7 +3231,7 @@ namespace Solnolor.Net.Protocol
             byte[] mBufTimeLeft = new byte[4];
             byte[] mBufTimeRight = new byte[4];
             byte[] mBufTimeCurRight = new byte[5];
-            byte[] _8buffer25 = new byte[16];
+            byte[] buffer16 = new byte[16];
             byte Cur;
             long status;
 
@@ -3251,16 +3251,16 @@ namespace Solnolor.Net.Protocol
 
                 // 加密锁时间模式
                 case 1:
-                    status = Dongle_Get_Time(handle, _8buffer25);
+                    status = Dongle_Get_Time(handle, buffer16);
                     if (0 != status)
                     {
                         return status;
                     }
 
-                    mBufTimeCurRight[0] = _8buffer25[0];
-                    mBufTimeCurRight[1] = _8buffer25[1];
-                    mBufTimeCurRight[2] = _8buffer25[2];
-                    mBufTimeCurRight[3] = _8buffer25[4];
+                    mBufTimeCurRight[0] = buffer16[0];
+                    mBufTimeCurRight[1] = buffer16[1];
+                    mBufTimeCurRight[2] = buffer16[2];
+                    mBufTimeCurRight[3] = buffer16[4];
                     break;
 
                 // 系统时间模式
@@ -3275,25 +3275,25 @@ namespace Solnolor.Net.Protocol
             }
 
             // 数据区读取
-            status = Dongle_ReadData(handle, (byte)0x0F, 16 * index, _8buffer25);
+            status = Dongle_ReadData(handle, (byte)0x0F, 16 * index, buffer16);
             if (0 != status)
             {
                 return status;
             }
 
             // 赋值
-            mBufTimeLeft[0] = _8buffer25[0];
-            mBufTimeLeft[1] = _8buffer25[1];
-            mBufTimeLeft[2] = _8buffer25[2];
-            mBufTimeLeft[3] = _8buffer25[3];
+            mBufTimeLeft[0] = buffer16[0];
+            mBufTimeLeft[1] = buffer16[1];
+            mBufTimeLeft[2] = buffer16[2];
+            mBufTimeLeft[3] = buffer16[3];
 
-            mBufTimeRight[0] = _8buffer25[8];
-            mBufTimeRight[1] = _8buffer25[9];
-            mBufTimeRight[2] = _8buffer25[10];
-            mBufTimeRight[3] = _8buffer25[11];
+            mBufTimeRight[0] = buffer16[8];
+            mBufTimeRight[1] = buffer16[9];
+            mBufTimeRight[2] = buffer16[10];
+            mBufTimeRight[3] = buffer16[11];
 
             // 4位的特殊判断操作
-            if (_8buffer25[4] == 0xAA)
+            if (buffer16[4] == 0xAA)
             {
                 status = mBufTimeRight[3];
                 status <<= 8; status += mBufTimeRight[2];
@@ -3375,7 +3375,7 @@ namespace Solnolor.Net.Protocol
             ushort pHour
         )
         {
-            byte[] _8buffer25 = new byte[16];
+            byte[] buffer16 = new byte[16];
             byte[] BufTime = new byte[4];
             byte mModule = (byte)(pModule);
             long status,
@@ -3402,7 +3402,7 @@ namespace Solnolor.Net.Protocol
             }
 
             // 读取数据
-            status = Dongle_ReadData(pHandle, 0x0F, 16 * mModule, _8buffer25);
+            status = Dongle_ReadData(pHandle, 0x0F, 16 * mModule, buffer16);
             if (0 != status)
             {
                 return 0xE8;
@@ -3411,7 +3411,7 @@ namespace Solnolor.Net.Protocol
             // 状态判断
             if (PPUser != 0)
             {
-                if (_8buffer25[0] != 0x00)
+                if (buffer16[0] != 0x00)
                 {
                     return 0xCD;// KEY_ERR_TIME_MODULE_MODIFY
                 }
@@ -3450,7 +3450,7 @@ namespace Solnolor.Net.Protocol
         )
         {
             //参数定义
-            byte[] _8buffer25 = new byte[16];
+            byte[] buffer16 = new byte[16];
             byte[] BufTime = new byte[4];
             byte mModule = (byte)(pModule);
             long status,
@@ -3471,7 +3471,7 @@ namespace Solnolor.Net.Protocol
             }
 
             // 读取数据
-            status = Dongle_ReadData(pHandle, 0x0F, 16 * mModule, _8buffer25);
+            status = Dongle_ReadData(pHandle, 0x0F, 16 * mModule, buffer16);
             if (0 != status)
             {
                 return 0xE8;
@@ -3480,7 +3480,7 @@ namespace Solnolor.Net.Protocol
             // 状态赋值
             if (PPUser != 0)
             {
-                if (_8buffer25[0] != 0x00)
+                if (buffer16[0] != 0x00)
                 {
                     return 0xCD;// KEY_ERR_TIME_MODULE_MODIFY
                 }
@@ -3517,7 +3517,7 @@ namespace Solnolor.Net.Protocol
         )
         {
             // 参数定义
-            byte[] _8buffer25 = new byte[16];
+            byte[] buffer16 = new byte[16];
             byte[] BufTime = new byte[4];
             byte mModule = (byte)(pModule);
             long PPUser = 1,
@@ -3541,7 +3541,7 @@ namespace Solnolor.Net.Protocol
 
             // HID读取
             status =
-                Dongle_ReadData(pHandle, 0x0F, 16 * mModule, _8buffer25);
+                Dongle_ReadData(pHandle, 0x0F, 16 * mModule, buffer16);
             if (0 != status)
             {
                 return 0xE8;
@@ -3550,7 +3550,7 @@ namespace Solnolor.Net.Protocol
             // 状态赋值
             if (PPUser != 0)
             {
-                if (_8buffer25[0] != 0x00)
+                if (buffer16[0] != 0x00)
                 {
                     return 0xCD; // KEY_ERR_TIME_MODULE_MODIFY
                 }
@@ -3646,7 +3646,7 @@ namespace Solnolor.Net.Protocol
         )
         {
             // 定义参数
-            byte[] _8buffer25 = new byte[16];
+            byte[] buffer16 = new byte[16];
             byte mModule = (byte)(pModule);
 
             // 合法性检查
@@ -3661,7 +3661,7 @@ namespace Solnolor.Net.Protocol
 
             // 设置数据
             long status;
-            status = Macro_Set_Time_Module(pHandle, mModule, 3, (int)pDays, pHours, _8buffer25);
+            status = Macro_Set_Time_Module(pHandle, mModule, 3, (int)pDays, pHours, buffer16);
             if (status != 0)
             {
                 return 0xE8;
@@ -3847,7 +3847,7 @@ namespace Solnolor.Net.Protocol
         )
         {
             // 参数定义
-            byte[] _8buffer25 = new byte[16];
+            byte[] buffer16 = new byte[16];
             byte mModule = (byte)(pModule);
 
             // 合法性检查
@@ -3862,17 +3862,17 @@ namespace Solnolor.Net.Protocol
 
             // 数据区读取
             long status;
-            status = Dongle_ReadData(pHandle, 0x0F, 16 * mModule, _8buffer25);
+            status = Dongle_ReadData(pHandle, 0x0F, 16 * mModule, buffer16);
             if (0 != status)
             {
                 return 0xE6;// KEY_ERR_READTIME
             }
 
             // 格式转换
-            pYear = _8buffer25[0];
-            pMonth = _8buffer25[1];
-            pDay = _8buffer25[2];
-            pHour = _8buffer25[3];
+            pYear = buffer16[0];
+            pMonth = buffer16[1];
+            pDay = buffer16[2];
+            pHour = buffer16[3];
 
             return 0;
         }
@@ -3912,39 +3912,39 @@ namespace Solnolor.Net.Protocol
             }
 
             // 参数定义
-            long BufTime;
-            byte[] _8buffer25 = new byte[16];
+            long status;
+            byte[] buffer16 = new byte[16];
             byte mModule = (byte)(pModule);
             byte[] mBufTimeLeft = new byte[4];
             byte[] mBufTimeRight = new byte[4];
 
             // 数据区读取
-            BufTime = Dongle_ReadData(pHandle, 0x0F, 16 * mModule, _8buffer25);
-            if (0 != BufTime)
+            status = Dongle_ReadData(pHandle, 0x0F, 16 * mModule, buffer16);
+            if (0 != status)
             {
-                return BufTime;
+                return status;
             }
 
             // 格式转换
-            mBufTimeLeft[0] = _8buffer25[0];
-            mBufTimeLeft[1] = _8buffer25[1];
-            mBufTimeLeft[2] = _8buffer25[2];
-            mBufTimeLeft[3] = _8buffer25[3];
+            mBufTimeLeft[0] = buffer16[0];
+            mBufTimeLeft[1] = buffer16[1];
+            mBufTimeLeft[2] = buffer16[2];
+            mBufTimeLeft[3] = buffer16[3];
 
-            mBufTimeRight[0] = _8buffer25[8];
-            mBufTimeRight[1] = _8buffer25[9];
-            mBufTimeRight[2] = _8buffer25[10];
-            mBufTimeRight[3] = _8buffer25[11];
+            mBufTimeRight[0] = buffer16[8];
+            mBufTimeRight[1] = buffer16[9];
+            mBufTimeRight[2] = buffer16[10];
+            mBufTimeRight[3] = buffer16[11];
 
             // 格式判断和转换
-            if (_8buffer25[4] == 0xAA)
+            if (buffer16[4] == 0xAA)
             {
-                BufTime = mBufTimeRight[3];
-                BufTime <<= 8; BufTime += mBufTimeRight[2];
-                BufTime <<= 8; BufTime += mBufTimeRight[1];
-                BufTime <<= 8; BufTime += mBufTimeRight[0];
+                status = mBufTimeRight[3];
+                status <<= 8; status += mBufTimeRight[2];
+                status <<= 8; status += mBufTimeRight[1];
+                status <<= 8; status += mBufTimeRight[0];
 
-                IncTime(mBufTimeLeft, mBufTimeRight, BufTime, 0);
+                IncTime(mBufTimeLeft, mBufTimeRight, status, 0);
                 pYear = mBufTimeRight[0];
                 pMonth = mBufTimeRight[1];
                 pDay = mBufTimeRight[2];
@@ -3952,10 +3952,10 @@ namespace Solnolor.Net.Protocol
             }
             else
             {
-                pYear = _8buffer25[8];
-                pMonth = _8buffer25[9];
-                pDay = _8buffer25[10];
-                pHour = _8buffer25[11];
+                pYear = buffer16[8];
+                pMonth = buffer16[9];
+                pDay = buffer16[10];
+                pHour = buffer16[11];
             }
 
             return 0;
