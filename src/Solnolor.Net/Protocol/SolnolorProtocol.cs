@@ -1352,7 +1352,6 @@ namespace Solnolor.Net.Protocol
                             }
                             else
                             {	// 两位数字的立即数
-                                immediateNum = 0;
                                 immediateNum = (noSpaceAlg[ii] - '0') * 10 + (noSpaceAlg[ii + 1] - '0');
                                 if (immediateNum > 63)
                                     return 0xDD;
@@ -1532,9 +1531,7 @@ namespace Solnolor.Net.Protocol
                             return false;
                         }
 
-                        int hextmp1 = 0;
-                        hextmp1 = alg[i] - 65; hextmp1 <<= 13;
-                        hexData += hextmp1; hextmp1 = 0;
+                        hexData += (alg[i] - 'A') << 13;
                     }
 
                     // =检查
@@ -1550,9 +1547,7 @@ namespace Solnolor.Net.Protocol
                             return false;
                         }
 
-                        int hextmp2 = 0;
-                        hextmp2 = alg[i] - 65; hextmp2 <<= 10;
-                        hexData += hextmp2; hextmp2 = 0;
+                        hexData += (alg[i] - 'A') << 10;
                     }
 
                     if (ii == 4)						// 检查并写入运算种类
@@ -1580,9 +1575,7 @@ namespace Solnolor.Net.Protocol
                             jj++;
                         }
 
-                        int hextmp4 = 0;
-                        hextmp4 = jj; hextmp4 <<= 7;
-                        hexData += hextmp4; hextmp4 = 0;
+                        hexData += jj << 7;
                     }
 
                     if (ii == 5)						// 检查是否为立即数
@@ -1605,9 +1598,7 @@ namespace Solnolor.Net.Protocol
                         }
                         if (alg[i] >= 'A' && alg[i] <= 'H')
                         {
-                            int hextmp5 = 0;
-                            hextmp5 = alg[i] - 65; hextmp5 <<= 3;
-                            hexData += hextmp5; hextmp5 = 0;
+                            hexData += (alg[i] - 'A') << 3;
                         }
                         else
                         {
@@ -1633,16 +1624,12 @@ namespace Solnolor.Net.Protocol
                                 }
                                 else
                                 {
-                                    immediateNum = alg[i] - 48;
-
-                                    int hextmp6 = 0;
-                                    hextmp6 = immediateNum; hextmp6 += 0x40;
-                                    hexData += hextmp6; hextmp6 = 0;
+                                    immediateNum = alg[i] - '0';
+                                    hexData += immediateNum + 0x40;
                                 }
                             }
                             else
                             {
-                                immediateNum = 0;
                                 immediateNum = (alg[i] - '0') * 10 + (alg[i + 1] - '0');
                                 if (immediateNum > 63)
                                 {
@@ -1651,9 +1638,7 @@ namespace Solnolor.Net.Protocol
                                 else
                                 {
                                     i++;
-                                    int hextmp7 = 0;
-                                    hextmp7 = immediateNum; hextmp7 += 0x40;
-                                    hexData += hextmp7; hextmp7 = 0;
+                                    hexData += immediateNum + 0x40;
                                 }
                             }
                         }
@@ -1662,26 +1647,22 @@ namespace Solnolor.Net.Protocol
                     // 结束条目编写，写入字典，清零计数器，开始新的条目编写
                     if (ii == 5)
                     {
-                        int hextmp8 = 0;
                         if (isStart)
                         {
                             if (isEnd)
                             {
-                                hextmp8 = 5;
-                                hexData += hextmp8; hextmp8 = 0;
+                                hexData += 5;
                             }
                         }
 
                         if (isStart && !isEnd)
                         {
-                            hextmp8 = 1;
-                            hexData += hextmp8; hextmp8 = 0;
+                            hexData += 1;
                         }
 
                         if (isEnd && !isStart)
                         {
-                            hextmp8 = 4;
-                            hexData += hextmp8; hextmp8 = 0;
+                            hexData += 4;
                         }
 
                         // 对偶字节转换
@@ -1691,7 +1672,7 @@ namespace Solnolor.Net.Protocol
                         mPrivateTemp[2] = mPrivateTemp[0];
                         mPrivateTemp[0] = mPrivateTemp[1];
                         mPrivateTemp[1] = mPrivateTemp[2];
-                        hexData = (int)mPrivateTemp[1];
+                        hexData = mPrivateTemp[1];
                         hexData <<= 8;
                         hexData += mPrivateTemp[0];
 
