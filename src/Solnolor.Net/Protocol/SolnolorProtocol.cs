@@ -240,14 +240,13 @@ namespace Solnolor.Net.Protocol
         {
             long status;
             long i = 0;
-            long addr = Address;
             byte[] dataBuf = new byte[25];
             byte[] sourceBuf = new byte[24];
 
             // 初始化命令
             dataBuf[0] = DataType;
-            dataBuf[1] = (byte)(addr >> 8);
-            dataBuf[2] = (byte)(addr & 0xFF);
+            dataBuf[1] = (byte)(Address >> 8);
+            dataBuf[2] = (byte)(Address & 0xFF);
 
             // HID通讯
             status = commLayer.Protocol_SecExchange(
@@ -287,14 +286,13 @@ namespace Solnolor.Net.Protocol
         {
             long status;
             long i = 0;
-            long addr = Address;
             byte[] dataBuf = new byte[25];
             byte[] sourceBuf = new byte[24];
 
             // 初始化命令
             dataBuf[0] = DataType;
-            dataBuf[1] = (byte)(addr >> 8);
-            dataBuf[2] = (byte)(addr & 0xFF);
+            dataBuf[1] = (byte)(Address >> 8);
+            dataBuf[2] = (byte)(Address & 0xFF);
 
             // 填充密钥数据
             for (i = 0; i < 16; i++) dataBuf[i + 3] = buffer16[i];
@@ -597,7 +595,7 @@ namespace Solnolor.Net.Protocol
             if (start % 16 != 0) 
             {
                 Address = start;
-                MCUAddress = (int)(Address / 480 + 1);
+                MCUAddress = Address / 480 + 1;
                 Address = (Address / 16) * 16;
                 LocalAddress = Address - (MCUAddress - 1) * 480;
                 status = Dongle_ReadData(pHandle, (byte)MCUAddress, LocalAddress, dataArray);
@@ -621,10 +619,10 @@ namespace Solnolor.Net.Protocol
             }
 
             // 剩下的整数字节
-            long times = (int)(start + length - Address) / 16;
+            long times = (start + length - Address) / 16;
             for (int ii = 0; ii < times; ii++)
             {
-                MCUAddress = (int)(Address / 480 + 1);
+                MCUAddress = Address / 480 + 1;
                 LocalAddress = Address - (MCUAddress - 1) * 480;
                 begin = Address - start;
                 status = Dongle_ReadData(pHandle, (byte)MCUAddress, LocalAddress, dataArray);
@@ -642,7 +640,7 @@ namespace Solnolor.Net.Protocol
             // 处理剩余的非16字节
             if (start + length > Address)
             {
-                MCUAddress = (int)(Address / 480 + 1);
+                MCUAddress = Address / 480 + 1;
                 LocalAddress = Address - (MCUAddress - 1) * 480;
                 begin = Address - start;
                 status = Dongle_ReadData(pHandle, (byte)MCUAddress, LocalAddress, dataArray);
@@ -713,7 +711,7 @@ namespace Solnolor.Net.Protocol
             if (start % 16 != 0) 
             {
                 Address = start;
-                MCUAddress = (long)(Address / 480 + 1);
+                MCUAddress = Address / 480 + 1;
                 Address = (Address / 16) * 16;
                 LocalAddress = Address - (MCUAddress - 1) * 480;
                 status = Dongle_ReadData(pHandle, (byte)MCUAddress, LocalAddress, dataArray);
@@ -739,10 +737,10 @@ namespace Solnolor.Net.Protocol
             }
  
             // 剩下的整数字节
-            long times = (int)(start + length - Address) / 16;
+            long times = (start + length - Address) / 16;
             for (int ii = 0; ii < times; ii++)
             {
-                MCUAddress = (int)(Address / 480 + 1);
+                MCUAddress = Address / 480 + 1;
                 LocalAddress = Address - (MCUAddress - 1) * 480;
                 begin = Address - start;
                 for (int jj = 0; jj < 16; jj++)
@@ -760,7 +758,7 @@ namespace Solnolor.Net.Protocol
             // 处理剩余的非16字节
             if (start + length > Address)
             {
-                MCUAddress = (int)(Address / 480 + 1);
+                MCUAddress = Address / 480 + 1;
                 LocalAddress = Address - (MCUAddress - 1) * 480;
                 begin = Address - start;
                 status = Dongle_ReadData(pHandle, (byte)MCUAddress, LocalAddress, dataArray);
@@ -768,7 +766,7 @@ namespace Solnolor.Net.Protocol
                 {
                     return 0xD0;// KEY_ERR_READDATA
                 }
-                for (int ii = 0; ii < start + length - Address && ii < start + length - Address && begin < length; ii++)
+                for (int ii = 0; ii < start + length - Address && begin < length; ii++)
                 {
                     dataArray[ii] = pBuffer[begin++];
                 }
@@ -1914,8 +1912,7 @@ namespace Solnolor.Net.Protocol
             byte Type,
                  ModNumber,
                  Start;
-            long Seed,
-                 status;
+            long status;
             byte[] buffer8 = new byte[8];
 
             // 参数合法性检查
@@ -1953,12 +1950,11 @@ namespace Solnolor.Net.Protocol
             // Seed步骤
             if (Type == 0x02)
             {
-                Seed = pSeed;
                 ushort Return1 = 0,
                        Return2 = 0,
                        Return3 = 0,
                        Return4 = 0;
-                status = SolnoLor_Seed(pHandle, Seed, ref Return1, ref Return2, ref Return3, ref Return4);
+                status = SolnoLor_Seed(pHandle, pSeed, ref Return1, ref Return2, ref Return3, ref Return4);
                 if (status != 0)
                 {
                     return status;
@@ -2459,7 +2455,7 @@ namespace Solnolor.Net.Protocol
                     }
                     for (i = 0; i < 8; i++)
                     {
-                        pBuffer[j * 8 + i] = (byte)(sData[i]);
+                        pBuffer[j * 8 + i] = sData[i];
                     }
                 }
             }
@@ -2520,7 +2516,7 @@ namespace Solnolor.Net.Protocol
                 {
                     for (i = 0; i < 8; i++)
                     {
-                        sData[i] = (byte)(pBuffer[j * 8 + i]);
+                        sData[i] = pBuffer[j * 8 + i];
                     }
                     status = EPS_TEA_EnDe(pHandle, mode, mKeyNumber, sData);
                     if (0 != status)
@@ -2529,7 +2525,7 @@ namespace Solnolor.Net.Protocol
                     }
                     for (i = 0; i < 8; i++)
                     {
-                        pBuffer[j * 8 + i] = (byte)(sData[i]);
+                        pBuffer[j * 8 + i] = sData[i];
                     }
                 }
             }
@@ -3048,18 +3044,18 @@ namespace Solnolor.Net.Protocol
                     break;
 
                 case 1:
-                    buffer16[0] = (byte)(buf4[0]);
-                    buffer16[1] = (byte)(buf4[1]);
-                    buffer16[2] = (byte)(buf4[2]);
-                    buffer16[3] = (byte)(buf4[3]);
+                    buffer16[0] = buf4[0];
+                    buffer16[1] = buf4[1];
+                    buffer16[2] = buf4[2];
+                    buffer16[3] = buf4[3];
                     break;
 
                 case 2:
                     buffer16[4] = 0x00;
-                    buffer16[8] = (byte)(buf4[0]);
-                    buffer16[9] = (byte)(buf4[1]);
-                    buffer16[10] = (byte)(buf4[2]);
-                    buffer16[11] = (byte)(buf4[3]);
+                    buffer16[8] = buf4[0];
+                    buffer16[9] = buf4[1];
+                    buffer16[10] = buf4[2];
+                    buffer16[11] = buf4[3];
                     break;
 
                 case 3:
@@ -3109,14 +3105,12 @@ namespace Solnolor.Net.Protocol
             long day
         )
         {
-            byte Cur;
             long Tmp;
             //时
-            Cur = (byte)(((long)buf_s[3] + hours + (day * 24)) % 24);
-            buf_e[3] = Cur;
+            buf_e[3] = (byte)((buf_s[3] + hours + (day * 24)) % 24);
 
             //日
-            Tmp = ((long)buf_s[3] + hours + (day * 24)) / 24 + (long)buf_s[2];
+            Tmp = (buf_s[3] + hours + (day * 24)) / 24 + (long)buf_s[2];
             buf_e[1] = buf_s[1];
             buf_e[0] = buf_s[0];
 
@@ -3256,7 +3250,7 @@ namespace Solnolor.Net.Protocol
             }
 
             // 数据区读取
-            status = Dongle_ReadData(handle, (byte)0x0F, 16 * index, buffer16);
+            status = Dongle_ReadData(handle, 0x0F, 16 * index, buffer16);
             if (0 != status)
             {
                 return status;
