@@ -1195,25 +1195,25 @@ namespace Solnolor.Net.Protocol
 
             // 检查是否有非法字符出现
             char[] cheakChar = { 'A', 'B', 'C', 'D', 'E', 'F', 'G', 'H', 'a', 'b', 'c', 'd', 'e', 'f', 'g', 'h', '+', '-', '<', '*', '^', '|', '?', '=', '&', '1', '2', '3', '4', '5', '6', '7', '8', '9', '0', ',' };
-            bool TFFlag = false;
+            bool isValidChar = false;
             for (ii = 0; ii < count; ii++)
             {
                 for (jj = 0; jj < cheakChar.LongLength; jj++)
                 {
                     if (noSpaceAlg[ii] == cheakChar[jj])
                     {
-                        TFFlag = true;
+                        isValidChar = true;
                         break;
                     }
                 }
 
-                if (!TFFlag)
+                if (!isValidChar)
                 {
                     return 0xD9;// 计算规则错误
                 }
                 else
                 {
-                    TFFlag = false;
+                    isValidChar = false;
                 }
 
                 if (noSpaceAlg[ii] >= 'a' && noSpaceAlg[ii] <= 'h')
@@ -1463,7 +1463,7 @@ namespace Solnolor.Net.Protocol
 
             // 检查是否有非法字符出现
             char[] cheakChar = { 'A', 'B', 'C', 'D', 'E', 'F', 'G', 'H', 'a', 'b', 'c', 'd', 'e', 'f', 'g', 'h', '+', '-', '<', '*', '^', '|', '?', '=', '&', '1', '2', '3', '4', '5', '6', '7', '8', '9', '0', ',' };
-            bool TFFlag = false;
+            bool isValidChar = false;
             offset = 0;
             while (offset < size)
             {
@@ -1472,17 +1472,17 @@ namespace Solnolor.Net.Protocol
                 {
                     if (alg[offset] == cheakChar[i])
                     {
-                        TFFlag = true;
+                        isValidChar = true;
                     }
                     i++;
                 }
-                if (TFFlag == false)
+                if (isValidChar == false)
                 {
                     size = i + 1;
                 }
                 else
                 {
-                    TFFlag = false;
+                    isValidChar = false;
                 }
                 if (alg[offset] >= 'a' && alg[offset] <= 'h')
                 {
@@ -2355,7 +2355,7 @@ namespace Solnolor.Net.Protocol
         internal long EPS_TEA_EnDe(
             long handle,
             byte mode,
-            byte type,
+            byte keyNumber,
             byte[] buffer8
         )
         {
@@ -2366,7 +2366,7 @@ namespace Solnolor.Net.Protocol
 
             // 初始化命令
             buffer25[0] = mode;
-            buffer25[1] = type;
+            buffer25[1] = keyNumber;
 
             // 填充
             for (i = 0; i < 8; i++)
@@ -2412,9 +2412,9 @@ namespace Solnolor.Net.Protocol
             byte[] pBuffer
         )
         {
-            long Time;
+            long times;
             byte mKeyNumber;
-            Time = (pBufferLength + 8 - 1) / 8;
+            times = (pBufferLength + 8 - 1) / 8;
 
             byte mode = 1;
             mKeyNumber = (byte)(pKeyNumber);
@@ -2442,7 +2442,7 @@ namespace Solnolor.Net.Protocol
             {
                 long status;
                 int i, j;
-                for (j = 0; j < Time; j++)
+                for (j = 0; j < times; j++)
                 {
                     for (i = 0; i < 8; i++)
                     {
@@ -2482,9 +2482,9 @@ namespace Solnolor.Net.Protocol
             byte[] pBuffer
         )
         {
-            long Time;
+            long times;
             byte mKeyNumber;
-            Time = (pBufferLength + 8 - 1) / 8;
+            times = (pBufferLength + 8 - 1) / 8;
 
             byte mode = 2;
             mKeyNumber = (byte)(pKeyNumber);
@@ -2512,7 +2512,7 @@ namespace Solnolor.Net.Protocol
             {
                 long status;
                 int i, j;
-                for (j = 0; j < Time; j++)
+                for (j = 0; j < times; j++)
                 {
                     for (i = 0; i < 8; i++)
                     {
@@ -3105,24 +3105,24 @@ namespace Solnolor.Net.Protocol
             long day
         )
         {
-            long Tmp;
+            long endDay;
             //时
             buf_e[3] = (byte)((buf_s[3] + hours + (day * 24)) % 24);
 
             //日
-            Tmp = (buf_s[3] + hours + (day * 24)) / 24 + (long)buf_s[2];
+            endDay = (buf_s[3] + hours + (day * 24)) / 24 + buf_s[2];
             buf_e[1] = buf_s[1];
             buf_e[0] = buf_s[0];
 
             // carry the days into month and year by each month's real length; none without a start (month 0)
             while (buf_e[1] >= 1 && buf_e[1] <= 12
-                && Tmp > DateTime.DaysInMonth(2000 + buf_e[0], buf_e[1]))
+                && endDay > DateTime.DaysInMonth(2000 + buf_e[0], buf_e[1]))
             {
-                Tmp -= DateTime.DaysInMonth(2000 + buf_e[0], buf_e[1]);
+                endDay -= DateTime.DaysInMonth(2000 + buf_e[0], buf_e[1]);
                 buf_e[1] = (byte)(buf_e[1] % 12 + 1);
                 buf_e[0] += (byte)(buf_e[1] == 1 ? 1 : 0);
             }
-            buf_e[2] = (byte)Tmp;
+            buf_e[2] = (byte)endDay;
         }
 
         /*
